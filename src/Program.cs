@@ -14,9 +14,7 @@ internal class Program
 {
     private static void Main()
     {
-        // The relative path resolves against the working directory, which is not always the
-        // executable's folder.
-        string jsonFilePath = "config.json";
+        string jsonFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.json");
 
         if (!File.Exists(jsonFilePath))
         {
@@ -71,8 +69,7 @@ internal class Program
                         foreach (var inputKey in task.input)
                         {
                             // Every phrase of every task is tested with a substring match, so one
-                            // utterance can start several commands, and a task whose phrases
-                            // overlap can run more than once.
+                            // utterance can start several commands; each task runs at most once.
                             if (recognizedText.Contains(inputKey.ToLower()))
                             {
                                 using (Process process = new())
@@ -89,6 +86,7 @@ internal class Program
                                 }
                                 GC.Collect();
                                 GC.WaitForPendingFinalizers();
+                                break;
                             }
                         }
                     }
@@ -103,7 +101,7 @@ internal class Program
             // Recognition must start before RunSystemTray, because Application.Run blocks until
             // exit and the recognizer stays alive only inside this using block.
             recognizer.RecognizeAsync(RecognizeMode.Multiple);
-            RunSystemTray();
+            RunSystemTray(jsonFilePath);
         }
     }
 
@@ -117,7 +115,7 @@ internal class Program
         return SystemIcons.Application;
     }
 
-    private static void RunSystemTray()
+    private static void RunSystemTray(string jsonFilePath)
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
@@ -137,7 +135,7 @@ internal class Program
             process.StartInfo = new ProcessStartInfo
             {
                 FileName = "cmd.exe",
-                Arguments = $"/C start {"config.json"}",
+                Arguments = $"/C start \"\" \"{jsonFilePath}\"",
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true,
                 UseShellExecute = true
