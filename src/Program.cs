@@ -68,9 +68,8 @@ internal class Program
                     {
                         foreach (var inputKey in task.input)
                         {
-                            // Every phrase of every task is tested with a substring match, so one
-                            // utterance can start several commands; each task runs at most once.
-                            if (recognizedText.Contains(inputKey.ToLower()))
+                            // Every task that lists the heard phrase runs, each at most once.
+                            if (recognizedText == inputKey.ToLower())
                             {
                                 using (Process process = new())
                                 {
